@@ -98,8 +98,7 @@ namespace FlipControlPTP
 
         public bool SetPTPStatus(string hardwareID , bool enable)
         {
-            bool Result = DeviceHelper.SetDeviceEnabledByHardwareID(Tools.HIDGUID, hardwareID, enable);
-            return Result;
+            return DeviceHelper.SetDeviceEnabledByHardwareID(Tools.HIDGUID, hardwareID, enable);
         }
 
     }
